@@ -1,0 +1,9 @@
+namespace Zenlelio.DortaRa.SimpleX.Extensions
+{
+    public enum RotationMode
+    {
+        ScreenAxes = 0,
+        Trackball,
+        TrackballWithFeedback
+    }
+}
