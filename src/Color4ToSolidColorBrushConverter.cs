@@ -34,7 +34,7 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions
             Color4? color = value as Color4?;
             if(color.HasValue)
             {
-                return new SolidColorBrush(Zenlelio.DortaRa.SimpleXTools.Convert(color.Value));
+                return new SolidColorBrush(SimpleXTools.Convert(color.Value));
             }
             // Input that cannot be converted yields a brush with the default color rather than
             // null, so the target always receives a brush.
@@ -59,7 +59,7 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions
             }
             // Only the brush's Color is read; its Opacity and transforms play no part in the
             // result.
-            return Zenlelio.DortaRa.SimpleXTools.Convert(solidColor.Color);
+            return SimpleXTools.Convert(solidColor.Color);
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using Zenlelio.DortaRa.GeoX;
-using Zenlelio.DortaRa.SimpleX.ViewModels;
 using Color = System.Windows.Media.Color;
 using Point = System.Windows.Point;
 using Size = System.Drawing.Size;

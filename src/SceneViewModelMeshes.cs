@@ -1,4 +1,6 @@
 using System;
+using Zenlelio.DortaRa.GeoX;
+using Math = Zenlelio.DortaRa.GeoX.Math;
 
 namespace Zenlelio.DortaRa.SimpleX.Extensions
 {

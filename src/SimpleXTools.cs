@@ -5,6 +5,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using System.Windows.Threading;
+using Zenlelio.DortaRa.GeoX;
 using Size = System.Drawing.Size;
 
 namespace Zenlelio.DortaRa.SimpleX.Extensions
@@ -76,7 +77,7 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions
             return new ViewPort((UInt32) size.Width, (UInt32) size.Height);
         }
 
-        public static System.Drawing.Point Convert(Point point)
+        public static System.Drawing.Point Convert(this Point point)
         {
             return new System.Drawing.Point((Int32)point.X, (Int32)point.Y);
         }

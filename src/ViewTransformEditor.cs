@@ -117,7 +117,7 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions
                     
                     if(GetMouseButtonState(_RotateButton, args) == MouseButtonState.Pressed)
                     {
-                        if(RotationMode == RotationMode.Normal)
+                        if(RotationMode == RotationMode.ScreenAxes)
                         {
                             // Angles are -0.005 per pixel of total drag, applied to the press-time
                             // camera; a 100 px drag to the right gives -0.5 for the second angle.

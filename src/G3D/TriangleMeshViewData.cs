@@ -1,3 +1,5 @@
+using Zenlelio.DortaRa.GeoX;
+
 namespace Zenlelio.DortaRa.SimpleX.Extensions.G3D
 {
     public sealed class TriangleMeshViewData
