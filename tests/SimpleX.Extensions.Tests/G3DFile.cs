@@ -5,7 +5,7 @@ using System.Text;
 namespace Zenlelio.DortaRa.SimpleX.Extensions.Tests
 {
     /// <summary>Writes a G3D document in memory: the header, then each view's header, points and triangles.</summary>
-    internal sealed class G3DFile
+    public sealed class G3DFile
     {
         public const uint DocumentHeaderSize = 96;
         public const uint ViewHeaderSize = 168;
@@ -25,6 +25,7 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions.Tests
             public uint? PointSize;
             public uint TriangleSize = 12;
             public uint? PointCount;
+            public uint? TriangleCount;
             public uint? NextViewPtr;
             public double[][] Points;
             public byte[][] Colors;
@@ -76,7 +77,7 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions.Tests
                 writer.Write(view.PointCount ?? (uint)view.Points.Length);
                 writer.Write(pointPtr);
                 writer.Write(view.PointSize ?? view.DefaultPointSize);
-                writer.Write((uint)view.Indices.Length / 3);
+                writer.Write(view.TriangleCount ?? (uint)view.Indices.Length / 3);
                 writer.Write(trianglePtr);
                 writer.Write(view.TriangleSize);
                 for (int p = 0; p < view.Points.Length; p++)
