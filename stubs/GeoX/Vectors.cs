@@ -30,7 +30,6 @@ namespace Zenlelio.DortaRa.GeoX
 
         public static Direction3 operator -(Position3 a, Position3 b) => new Direction3(a.Vector - b.Vector);
         public static Position3 operator +(Position3 p, Direction3 d) => new Position3(p.Vector + d.Vector);
-        public static Position3 operator -(Position3 p, Direction3 d) => new Position3(p.Vector - d.Vector);
         public static bool operator ==(Position3 a, Position3 b) => a.Vector == b.Vector;
         public static bool operator !=(Position3 a, Position3 b) => !(a == b);
 
@@ -69,8 +68,6 @@ namespace Zenlelio.DortaRa.GeoX
         internal V Vector { get; }
 
         public UnitDirection3 Normalize() => Math.Normalize(this);
-
-        public static Direction3 operator *(float f, Direction3 d) => new Direction3(f * d.Vector);
     }
 
     public struct UnitDirection3

@@ -77,8 +77,8 @@ namespace Zenlelio.DortaRa.SimpleX
 
         public Position3 Position { get; }
         public Position3 Target { get; }
-        public UnitDirection3 VerticalDirection { get; }
-        public ViewVolume ViewVolume { get; }
+        internal UnitDirection3 VerticalDirection { get; }
+        internal ViewVolume ViewVolume { get; }
 
         public UnitDirection3 ViewPlaneNormal => Math.Normalize(Position - Target);
 

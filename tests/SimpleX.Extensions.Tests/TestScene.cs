@@ -59,35 +59,36 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions.Tests
             throw new MissingMethodException(type.Name, name);
         }
 
-        /// <summary>Camera coordinates of a model point: right, up and depth in front of the camera.</summary>
-        public static float[] ToCamera(CameraState camera, Position3 point)
-        {
-            UnitDirection3 back = camera.ViewPlaneNormal;
-            UnitDirection3 right = Math.Normalize(Math.Cross(camera.VerticalDirection, back));
-            Direction3 up = Math.Cross(back, right);
-            Direction3 d = point - camera.Position;
-            return new[] { Math.Dot(d, right), Math.Dot(d, up), -Math.Dot(d, back) };
-        }
-
-        /// <summary>Asserts that each point lies in the view volume that the view port shows.</summary>
+        /// <summary>
+        /// Asserts that each point lies in the view volume that the view port shows: its offset
+        /// from the screen's top left near corner along the screen's width, height and depth.
+        /// </summary>
         public static void AssertInView(ViewState state, params Position3[] points)
         {
-            float[] low = ToCamera(state.CameraState, ViewState.ScreenToModel(new Position3(0f, state.ViewPort.Height, 0f), state));
-            float[] high = ToCamera(state.CameraState, ViewState.ScreenToModel(new Position3(state.ViewPort.Width, 0f, 1f), state));
-            foreach (float[] point in points.Select(p => ToCamera(state.CameraState, p)))
+            Position3 corner = ViewState.ScreenToModel(Position3.Zeros, state);
+            Direction3[] edges =
             {
-                for (int axis = 0; axis < 3; axis++)
+                ViewState.ScreenToModel(new Position3(state.ViewPort.Width, 0f, 0f), state) - corner,
+                ViewState.ScreenToModel(new Position3(0f, state.ViewPort.Height, 0f), state) - corner,
+                ViewState.ScreenToModel(new Position3(0f, 0f, 1f), state) - corner
+            };
+            foreach (Position3 point in points)
+            {
+                foreach (Direction3 edge in edges)
                 {
-                    Assert.InRange(point[axis], low[axis] - 1e-3f, high[axis] + 1e-3f);
+                    Assert.InRange(Math.Dot(point - corner, edge) / Math.Dot(edge, edge), -1e-4f, 1f + 1e-4f);
                 }
             }
         }
 
-        /// <summary>The six points where a sphere meets the model axes.</summary>
-        public static Position3[] Extremes(Position3 center, float radius)
+        /// <summary>The six points where a sphere meets the lines through its centre along the model axes.</summary>
+        public static Position3[] Extremes(Position3 c, float r)
         {
-            return new[] { Direction3.DirectionX, Direction3.DirectionY, Direction3.DirectionZ }
-                .SelectMany(axis => new[] { center + radius * axis, center - radius * axis }).ToArray();
+            return new[]
+            {
+                new Position3(c.X - r, c.Y, c.Z), new Position3(c.X + r, c.Y, c.Z), new Position3(c.X, c.Y - r, c.Z),
+                new Position3(c.X, c.Y + r, c.Z), new Position3(c.X, c.Y, c.Z - r), new Position3(c.X, c.Y, c.Z + r)
+            };
         }
     }
 }

@@ -24,7 +24,7 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions.Tests
         private static void AssertRotation(ViewState state, float expectedAngle, Tuple<UnitDirection3, float> rotation)
         {
             // A drag to the right turns the ball about the camera's up direction.
-            UnitDirection3 up = Math.Normalize(Math.Cross(state.CameraState.ViewPlaneNormal, Math.Cross(state.CameraState.VerticalDirection, state.CameraState.ViewPlaneNormal)));
+            UnitDirection3 up = Math.Normalize(ViewState.ScreenToModel(new Position3(50f, 0f, 0f), state) - ViewState.ScreenToModel(new Position3(50f, 50f, 0f), state));
             Assert.InRange(Math.Angle(up, rotation.Item1), 0f, 1e-3f);
             Assert.Equal(expectedAngle, rotation.Item2, 4);
         }
