@@ -1,6 +1,7 @@
 /*
  * Stand-in for the SimpleX engine, which is not part of this project: a render target that WPF
- * shows through ImageSource. Plain: each Deactivate copies the surface into a WriteableBitmap.
+ * shows through ImageSource. Plain: each Deactivate copies the surface into a WriteableBitmap
+ * that a DrawingImage shows, so ImageSource stays the same object when the size changes.
  */
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -13,27 +14,29 @@ namespace Zenlelio.DortaRa.SimpleX
 {
     public sealed class ImageSourceRenderTarget : PrimarySurfaceRenderTarget
     {
-        private WriteableBitmap _ImageSource;
+        private readonly DrawingGroup _Drawing = new DrawingGroup();
+        private WriteableBitmap _Bitmap;
 
         public ImageSourceRenderTarget(RenderDevice device, SurfaceFormat format, Size size, Color4 background, MultiSampleMode multiSampleMode, bool present)
             : base(device, format, size, background, multiSampleMode, false)
         {
-            _ImageSource = new WriteableBitmap(size.Width, size.Height, 96, 96, PixelFormats.Pbgra32, null);
+            ImageSource = new DrawingImage(_Drawing);
         }
 
-        public ImageSource ImageSource => _ImageSource;
+        public ImageSource ImageSource { get; }
 
         public override void Deactivate(Surfaces surfaces = Surfaces.All)
         {
             base.Deactivate(surfaces);
-            if (_ImageSource.PixelWidth != Size.Width || _ImageSource.PixelHeight != Size.Height)
+            if (_Bitmap == null || _Bitmap.PixelWidth != Size.Width || _Bitmap.PixelHeight != Size.Height)
             {
-                _ImageSource = new WriteableBitmap(Size.Width, Size.Height, 96, 96, PixelFormats.Pbgra32, null);
+                _Bitmap = new WriteableBitmap(Size.Width, Size.Height, 96, 96, PixelFormats.Pbgra32, null);
+                _Drawing.Children = new DrawingCollection { new ImageDrawing(_Bitmap, new Rect(0, 0, Size.Width, Size.Height)) };
             }
             BitmapData data = Bitmap.LockBits(new Rectangle(0, 0, Size.Width, Size.Height), ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppPArgb);
             try
             {
-                _ImageSource.WritePixels(new Int32Rect(0, 0, Size.Width, Size.Height), data.Scan0, data.Stride * Size.Height, data.Stride);
+                _Bitmap.WritePixels(new Int32Rect(0, 0, Size.Width, Size.Height), data.Scan0, data.Stride * Size.Height, data.Stride);
             }
             finally
             {
