@@ -15,26 +15,29 @@ namespace Zenlelio.DortaRa.SimpleX
         Geometry Geometry { get; }
     }
 
+    /// <summary>Triangles; each corner gives the edge to the next corner of its triangle.</summary>
     public sealed class MeshResource : IGeometryResource
     {
+        private readonly Geometry _Geometry;
+
         internal MeshResource(Position3[] positions, IList<int> triangles)
         {
-            Geometry = new Geometry(positions, Enumerable.Range(0, triangles.Count).SelectMany(i => new[] { triangles[i], triangles[i - i % 3 + (i + 1) % 3] }).ToArray());
+            _Geometry = new Geometry(positions, Enumerable.Range(0, triangles.Count).SelectMany(i => new[] { triangles[i], triangles[i / 3 * 3 + (i + 1) % 3] }).ToArray());
         }
 
-        Geometry IGeometryResource.Geometry => Geometry;
-        internal Geometry Geometry { get; }
+        Geometry IGeometryResource.Geometry => _Geometry;
     }
 
     public sealed class LineResource : IGeometryResource
     {
+        private readonly Geometry _Geometry;
+
         internal LineResource(Position3[] positions, int[] segments)
         {
-            Geometry = new Geometry(positions, segments);
+            _Geometry = new Geometry(positions, segments);
         }
 
-        Geometry IGeometryResource.Geometry => Geometry;
-        internal Geometry Geometry { get; }
+        Geometry IGeometryResource.Geometry => _Geometry;
     }
 
     public static class GeometryResourceBuilder
