@@ -153,15 +153,19 @@ namespace Zenlelio.DortaRa.SimpleX
 
         public override MultiSampleMode GetMaximalMultiSampleMode(MultiSampleType multiSampleType) => MultiSampleMode.None;
 
-        public void Copy(OffscreenBuffer buffer) => CopyTo(buffer.Bitmap);
-
-        internal void CopyTo(Image image)
+        public void Copy(OffscreenBuffer buffer)
         {
-            using (Graphics graphics = Graphics.FromImage(image))
+            using (Graphics graphics = Graphics.FromImage(buffer.Bitmap))
             {
-                graphics.CompositingMode = CompositingMode.SourceCopy;
-                graphics.DrawImageUnscaled(Bitmap, 0, 0);
+                DrawInto(graphics);
             }
+        }
+
+        /// <summary>Draws the surface's pixels as they are, alpha included.</summary>
+        internal void DrawInto(Graphics graphics)
+        {
+            graphics.CompositingMode = CompositingMode.SourceCopy;
+            graphics.DrawImageUnscaled(Bitmap, 0, 0);
         }
 
         protected override void Dispose(bool disposing)
@@ -190,8 +194,7 @@ namespace Zenlelio.DortaRa.SimpleX
         {
             using (Graphics graphics = Graphics.FromHwnd(_Window))
             {
-                graphics.CompositingMode = CompositingMode.SourceCopy;
-                graphics.DrawImageUnscaled(Bitmap, 0, 0);
+                DrawInto(graphics);
             }
         }
     }
