@@ -43,6 +43,7 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions
             };
             _EditorSceneBranch = new SceneBranch(false);
             _SceneBranches = new[] { _EditorSceneBranch };
+            this.BuildShapes();
         }
 
         #endregion

@@ -5,8 +5,7 @@
  * pressed point. Each MouseMove maps the cursor back into model space through that snapshot and
  * stores the resulting axis and angle in Rotation, and the orientation derived from them. The
  * branch is registered with whichever SceneViewModel is attached, and the shapes are rebuilt from
- * scratch whenever a setting baked into their geometry changes. No shapes exist until ShapeRadius
- * or AxisShapesVisible first changes, because the constructor builds none.
+ * scratch whenever a setting baked into their geometry changes.
  */
 using System;
 using System.Collections.Generic;
@@ -80,6 +79,7 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions
             this._RenderService = renderService;
             _EditorSceneBranch = new SceneBranch(false);
             _SceneBranches = new SceneBranch[] { _EditorSceneBranch };
+            BuildShapes();
         }
 
         public float ShapeRadius
