@@ -156,7 +156,7 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions
 
             this.UpdateShapes();
 
-            args.Handled = true;
+            args.Handled = this.IsActive;
         }
 
         public override void MouseUp(SceneEditorMouseButtonEventArgs args)

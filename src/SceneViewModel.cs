@@ -328,7 +328,7 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions
             DetermineModelPosition(args.WindowPosition, out Position3 screenPosition, out Position3 modelPosition);
             MouseButtonStates middleButtonStates = MouseButtonStates.MiddleButtonSimulation(args.ButtonStates);
 
-            return new SceneEditorMouseWheelEventArgs(args.Delta, args.WindowPosition, screenPosition, modelPosition, args.ButtonStates, args.ModifierKeys);
+            return new SceneEditorMouseWheelEventArgs(args.Delta, args.WindowPosition, screenPosition, modelPosition, middleButtonStates, args.ModifierKeys);
         }
 
         private void DetermineModelPosition(PickResult pickResult, System.Windows.Point windowPosition, bool reproject, out Position3 screenPosition, out Position3 modelPosition)

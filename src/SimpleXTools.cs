@@ -111,14 +111,19 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions
                 case System.Windows.Forms.Keys.ControlKey : return ModifierKeys.Control;
                 case System.Windows.Forms.Keys.Shift    :
                 case System.Windows.Forms.Keys.ShiftKey : return ModifierKeys.Shift;
+                case System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Shift : return ModifierKeys.Control | ModifierKeys.Shift;
+                case System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Alt   : return ModifierKeys.Control | ModifierKeys.Alt;
+                case System.Windows.Forms.Keys.Shift | System.Windows.Forms.Keys.Alt     : return ModifierKeys.Shift | ModifierKeys.Alt;
+                case System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.Shift | System.Windows.Forms.Keys.Alt : return ModifierKeys.Control | ModifierKeys.Shift | ModifierKeys.Alt;
             }
 
             return ModifierKeys.None;
         }
 
-        public static SceneViewModelMouseButtonEventArgs ToMouseButtonEventArgs(System.Windows.Forms.MouseEventArgs args, System.Windows.Forms.Keys modifierKeys)
+        public static SceneViewModelMouseButtonEventArgs ToMouseButtonEventArgs(System.Windows.Forms.MouseEventArgs args, System.Windows.Forms.Keys modifierKeys, MouseButtonState buttonState)
         {
-            return new SceneViewModelMouseButtonEventArgs(ToMouseButtonState(args.Button), ToMouseButton(args.Button), Convert(args.Location), ToMouseButtonStates(args.Button), Convert(modifierKeys));
+            System.Windows.Forms.MouseButtons pressedButtons = buttonState == MouseButtonState.Pressed ? args.Button : System.Windows.Forms.MouseButtons.None;
+            return new SceneViewModelMouseButtonEventArgs(buttonState, ToMouseButton(args.Button), Convert(args.Location), ToMouseButtonStates(pressedButtons), Convert(modifierKeys));
         }
 
         public static SceneViewModelMouseButtonEventArgs ToMouseButtonEventArgs(MouseButtonEventArgs args, Point windowPosition, ModifierKeys modifierKeys)

@@ -60,6 +60,11 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions
 
         private Orientation3 _Orientation = Orientation3.Identity;
 
+        /// <summary>
+        /// Orientation captured at MouseDown; each MouseMove applies the drag's rotation to it.
+        /// </summary>
+        private Orientation3 _StartOrientation = Orientation3.Identity;
+
         private Position3 _Center = Position3.Zeros;
 
         /// <summary>
@@ -222,8 +227,9 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions
             // Anchors the trackball at the pressed model position, with the current center and
             // radius, in Trackball.Mode.Absolute.
             _Trackball = new Trackball(args.ModelPosition, _ViewState, this._Center, this._Radius, Trackball.Mode.Absolute);
+            _StartOrientation = this._Orientation;
             UpdateShapes();
-            args.Handled = true;
+            args.Handled = IsActive;
         }
 
         public override void MouseUp(SceneEditorMouseButtonEventArgs args)
@@ -243,9 +249,9 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions
                 // the trackball returns for it.
                 Rotation = _Trackball.Rotate(ViewState.ScreenToModel(args.ScreenPosition, _ViewState));
                 // Written to the field directly, skipping the Orientation setter's comparison, and
-                // rebuilt from Identity on each move, so it depends only on the latest Rotation
-                // and not on the previous orientation.
-                this._Orientation = Math.Rotation(Rotation.Item1, Rotation.Item2) * Orientation3.Identity;
+                // rebuilt from the press-time orientation on each move, so a new drag continues
+                // from where the previous one ended.
+                this._Orientation = Math.Rotation(Rotation.Item1, Rotation.Item2) * _StartOrientation;
                 UpdateShapes();
                 args.Handled = true;
             }

@@ -1,8 +1,8 @@
 /*
  * Turns mouse drags into camera changes on the attached SceneViewModel: one button rotates, one
  * pans and one zooms, and the wheel zooms about the cursor when no button is held. MouseDown
- * records the view state and the press position. Each MouseMove rotates or pans from that recorded
- * camera using the total drag since the press. In the trackball rotation modes, a temporary
+ * records the view state and the press position. Each MouseMove rotates, pans or zooms from that
+ * recorded camera using the total drag since the press. In the trackball rotation modes, a temporary
  * TrackballOrientationEditor is created at MouseDown, fed the move events and torn down at
  * MouseUp.
  */
@@ -60,9 +60,11 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions
             _PreviousMousePosition = args.WindowPosition;
             if(this.RotationMode == RotationMode.Trackball || this.RotationMode == RotationMode.TrackballWithFeedback)
             {
-                // A fresh editor for each drag. Turning off the axis lines and setting the shape
+                // A fresh editor for each drag; one left from a press still held is detached
+                // first. Turning off the axis lines and setting the shape
                 // radius each rebuild its shapes, while keeping it hidden leaves them out of the
                 // scene until a move in TrackballWithFeedback mode.
+                _Trackball?.Detach();
                 _Trackball = new TrackballOrientationEditor(this.RenderService);
                 _Trackball.IsActive = true;
                 _Trackball.AxisShapesVisible = false;
@@ -146,7 +148,7 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions
                         // about 2.87.
                         if(Math.Abs((float)difference.Y) > GeoX.Math.FloatEps)
                         {
-                            cameraState = CameraStateBuilder.Zoom(_ViewState, _ViewState.ViewPort.Center, (float)CalculateZoomFactor(difference.Y / 6), this.SceneViewModel.CameraState);
+                            cameraState = CameraStateBuilder.Zoom(_ViewState, _ViewState.ViewPort.Center, (float)CalculateZoomFactor(difference.Y / 6), _ViewState.CameraState);
                         }
                     }
                 }

@@ -110,14 +110,14 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions.WF
         {
             base.OnMouseDown(e);
 
-            _ViewModel?.OnMouseDown(SimpleXTools.ToMouseButtonEventArgs(e, ModifierKeys));
+            _ViewModel?.OnMouseDown(SimpleXTools.ToMouseButtonEventArgs(e, ModifierKeys, System.Windows.Input.MouseButtonState.Pressed));
         }
 
         protected override void OnMouseUp(MouseEventArgs e)
         {
             base.OnMouseUp(e);
 
-            _ViewModel?.OnMouseUp(SimpleXTools.ToMouseButtonEventArgs(e, ModifierKeys));
+            _ViewModel?.OnMouseUp(SimpleXTools.ToMouseButtonEventArgs(e, ModifierKeys, System.Windows.Input.MouseButtonState.Released));
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
