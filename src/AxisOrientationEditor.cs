@@ -194,9 +194,9 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions
 
             UnitDirection3 currentDirection = Math.Normalize(currentPosition - currentCenter);
 
-            float inverseGain = Math.Dot(Math.Cross(_OldClickDirection, currentDirection), axisDir) < 0f ? -1f : 1f;
+            float rotationSign = Math.Dot(Math.Cross(_OldClickDirection, currentDirection), axisDir) < 0f ? -1f : 1f;
 
-            float angle = inverseGain * Gain * Math.Angle(_OldClickDirection, currentDirection);
+            float angle = rotationSign * Gain * Math.Angle(_OldClickDirection, currentDirection);
 
             _OldClickDirection = currentDirection;
 

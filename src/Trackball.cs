@@ -89,8 +89,8 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions
             Position3 trackPosition;
             if (r2 > 0d)
             {
-                double oldTrackPos = a - System.Math.Sqrt(r2);                     // s = a - sqrt(r2)
-                trackPosition = position + (float)oldTrackPos * viewDirection; // p0 = pos + s * -v
+                double s = a - System.Math.Sqrt(r2);                     // s = a - sqrt(r2)
+                trackPosition = position + (float)s * viewDirection; // p0 = pos + s * -v
             }
             else
             {

@@ -290,13 +290,13 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions
                 Rectangle lockRect = new Rectangle(0, 0, copyBuffer.Size.Width, copyBuffer.Size.Height);
                 using(OffscreenBufferLock offscreenBufferLock = new OffscreenBufferLock(copyBuffer, lockRect))
                 {
-                    // Despite its name, this is the total buffer size, row pitch times height: a
-                    // pitch of 3200 with 600 rows gives 1,920,000 bytes. The row pitch itself is
-                    // passed as the stride, so any padding at the ends of rows is stepped over.
-                    int pitch = offscreenBufferLock.Pitch * copyBuffer.Size.Height;
+                    // The total buffer size is row pitch times height: a pitch of 3200 with 600
+                    // rows gives 1,920,000 bytes. The row pitch itself is passed as the stride, so
+                    // any padding at the ends of rows is stepped over.
+                    int bufferSize = offscreenBufferLock.Pitch * copyBuffer.Size.Height;
                     Int32Rect sourceRect = new Int32Rect(0, 0, copyBuffer.Size.Width, copyBuffer.Size.Height);
                     IntPtr data = new IntPtr(offscreenBufferLock.MemoryPointer);
-                    this.ImageSource.WritePixels(sourceRect, data, pitch, offscreenBufferLock.Pitch);
+                    this.ImageSource.WritePixels(sourceRect, data, bufferSize, offscreenBufferLock.Pitch);
                 }
             }
         }
