@@ -171,7 +171,7 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions
                 args.Handled = true;
                 // One standard notch of 120 is one increment; one notch forward gives 1/0.9, about
                 // 1.11, one notch back gives 0.9, and the zoom centers on the cursor.
-                float increments = args.Delta / 120f;
+                float increments = args.Delta / (float)Mouse.MouseWheelDeltaForOneLine;
                 double zoomFactorApparent = 1.0 / CalculateZoomFactor(increments);
                 CameraState cameraState = CameraStateBuilder.Zoom(SceneViewModel.ViewState, args.ScreenPosition, (float)zoomFactorApparent, SceneViewModel.CameraState);
                 this.SceneViewModel.CameraState = cameraState;

@@ -2,8 +2,8 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions.G3D
 {
     public sealed class ColoredTriangleMeshExtensionHeader
     {
-        private const uint DefaultPointSize = 32u;
-        private const uint DefaultTriangleSize = 12u;
+        internal const uint DefaultPointSize = 32u;
+        internal const uint DefaultTriangleSize = 12u;
 
         internal static ColoredTriangleMeshExtensionHeader Deserialize(CheckedBinaryReader reader)
         {

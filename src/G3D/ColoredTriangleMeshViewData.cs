@@ -18,7 +18,7 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions.G3D
                                         ColoredTriangleMeshViewData data)
         {
             // Deserialize Positions.
-            CheckRange(reader, extensionHeader.PointPtr, extensionHeader.PointCount, 32L, "point");
+            CheckRange(reader, extensionHeader.PointPtr, extensionHeader.PointCount, ColoredTriangleMeshExtensionHeader.DefaultPointSize, "point");
             reader.Position = extensionHeader.PointPtr;
 
             Position3[] positions = new Position3[extensionHeader.PointCount];
@@ -45,7 +45,7 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions.G3D
             data.Colors = colors;
 
             // Deserialize Indices.
-            CheckRange(reader, extensionHeader.TrianglePtr, extensionHeader.TriangleCount, 12L, "triangle");
+            CheckRange(reader, extensionHeader.TrianglePtr, extensionHeader.TriangleCount, ColoredTriangleMeshExtensionHeader.DefaultTriangleSize, "triangle");
             reader.Position = extensionHeader.TrianglePtr;
 
             int[] indices = new int[checked(extensionHeader.TriangleCount * 3)];

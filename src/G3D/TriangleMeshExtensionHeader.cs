@@ -2,8 +2,8 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions.G3D
 {
     public sealed class TriangleMeshExtensionHeader
     {
-        private const uint DefaultPointSize = 28u;
-        private const uint DefaultTriangleSize = 12u;
+        internal const uint DefaultPointSize = 28u;
+        internal const uint DefaultTriangleSize = 12u;
 
         internal static TriangleMeshExtensionHeader Deserialize(CheckedBinaryReader reader)
         {

@@ -18,7 +18,7 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions.G3D
                                         TriangleMeshViewData data)
         {
             // Deserialize Positions.
-            CheckRange(reader, extensionHeader.PointPtr, extensionHeader.PointCount, 28L, "point");
+            CheckRange(reader, extensionHeader.PointPtr, extensionHeader.PointCount, TriangleMeshExtensionHeader.DefaultPointSize, "point");
             reader.Position = extensionHeader.PointPtr;
 
             Position3[] positions = new Position3[extensionHeader.PointCount];
@@ -37,7 +37,7 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions.G3D
             data.Positions = positions;
 
             // Deserialize Indices.
-            CheckRange(reader, extensionHeader.TrianglePtr, extensionHeader.TriangleCount, 12L, "triangle");
+            CheckRange(reader, extensionHeader.TrianglePtr, extensionHeader.TriangleCount, TriangleMeshExtensionHeader.DefaultTriangleSize, "triangle");
             reader.Position = extensionHeader.TrianglePtr;
 
             int[] indices = new int[checked(extensionHeader.TriangleCount * 3)];
