@@ -108,8 +108,7 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions
             using (var imageSourceRenderTarget = (ImageSourceRenderTarget)CreateScreenShotRenderTarget(typeof(ImageSourceRenderTarget), size, backColor, antiAliasing))
             {
                 var viewState = RenderCore(animationState, sceneNodes, cameraState, viewMount, fitScene, imageSourceRenderTarget);
-                var retval = new RenderResult(ToBitmapSource(imageSourceRenderTarget), viewState);
-                return retval;
+                return new RenderResult(ToBitmapSource(imageSourceRenderTarget), viewState);
             }
         }
 

@@ -27,8 +27,6 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions
 
         private bool _TrackballVisible;
 
-        private readonly RenderService _RenderService;
-
         /// <summary>
         /// Holds _EditorRootNode while the trackball is visible; it is created empty in the
         /// constructor, and this editor disposes it.
@@ -81,7 +79,6 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions
         public TrackballOrientationEditor(RenderService renderService)
             : base(renderService)
         {
-            this._RenderService = renderService;
             _EditorSceneBranch = new SceneBranch(false);
             _SceneBranches = new SceneBranch[] { _EditorSceneBranch };
             BuildShapes();
@@ -269,8 +266,8 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions
             float radius = this._ShapeRadius;
             // Both builders use the render device and are reused for every shape, with one Add
             // followed by one ToShape per shape.
-            IDynamicShapeBuilder<LineResource> lineShapeBuilder = DynamicShape.Create<LineResource>(_RenderService.RenderDevice, true);
-            IDynamicShapeBuilder<MeshResource> meshShapeBuilder = DynamicShape.Create<MeshResource>(_RenderService.RenderDevice, true);
+            IDynamicShapeBuilder<LineResource> lineShapeBuilder = DynamicShape.Create<LineResource>(RenderService.RenderDevice, true);
+            IDynamicShapeBuilder<MeshResource> meshShapeBuilder = DynamicShape.Create<MeshResource>(RenderService.RenderDevice, true);
             lineShapeBuilder.Add(GeometryResourceBuilder.CreateCircle(radius, 100));
             DynamicShape shape = lineShapeBuilder.ToShape();
             shape.Appearance = new Appearance(Color3.DarkGray);

@@ -173,8 +173,7 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions
                 // 1.11, one notch back gives 0.9, and the zoom centers on the cursor.
                 float increments = args.Delta / (float)Mouse.MouseWheelDeltaForOneLine;
                 double zoomFactorApparent = 1.0 / CalculateZoomFactor(increments);
-                CameraState cameraState = CameraStateBuilder.Zoom(SceneViewModel.ViewState, args.ScreenPosition, (float)zoomFactorApparent, SceneViewModel.CameraState);
-                this.SceneViewModel.CameraState = cameraState;
+                this.SceneViewModel.CameraState = CameraStateBuilder.Zoom(SceneViewModel.ViewState, args.ScreenPosition, (float)zoomFactorApparent, SceneViewModel.CameraState);
             }
         }
 
