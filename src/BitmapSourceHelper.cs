@@ -5,8 +5,6 @@
 using System;
 using System.IO;
 using System.Windows.Media.Imaging;
-using Zenlelio.DortaRa.SimpleX;
-using Zenlelio.DortaRa.SimpleX.Extensions;
 
 namespace Zenlelio.DortaRa.SimpleX.Extensions
 {

@@ -2,8 +2,6 @@
  * Lets WPF bindings show a Color4 as a SolidColorBrush and write a brush back as a Color4;
  * SimpleXTools.Convert does the color conversion in both directions.
  */
-using System;
-
 namespace Zenlelio.DortaRa.SimpleX.Extensions
 {
     using System;
@@ -11,7 +9,6 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions
     using System.Windows;
     using System.Windows.Data;
     using System.Windows.Media;
-    using Zenlelio.DortaRa.SimpleX;
 
     /// <summary>
     ///   Converts between Color4 values and SolidColorBrush objects.

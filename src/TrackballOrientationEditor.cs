@@ -10,7 +10,6 @@
 using System;
 using System.Collections.Generic;
 using Zenlelio.DortaRa.GeoX;
-using Zenlelio.DortaRa.SimpleX;
 using Math = Zenlelio.DortaRa.GeoX.Math;
 
 namespace Zenlelio.DortaRa.SimpleX.Extensions

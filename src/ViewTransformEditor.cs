@@ -9,7 +9,6 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
-using Zenlelio.DortaRa.SimpleX;
 
 namespace Zenlelio.DortaRa.SimpleX.Extensions
 {

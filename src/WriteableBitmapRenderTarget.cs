@@ -17,9 +17,6 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions
     using System.Windows.Media;
     using System.Windows.Threading;
 
-    using Zenlelio.DortaRa.SimpleX;
-    using Zenlelio.DortaRa.SimpleX.Extensions;
-
     /// <summary>
     ///   Render target that can share its surface with a WriteableBitmap instance.
     /// </summary>
