@@ -352,7 +352,7 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions
 
         private void Invalidate(bool notify)
         {
-            AnimationState = Zenlelio.DortaRa.SimpleX.AnimationState.Next(AnimationState);
+            AnimationState = AnimationState.Next(AnimationState);
             if (Invalidated != null && notify)
             {
                 Invalidated(this, EventArgs.Empty);
@@ -369,7 +369,7 @@ namespace Zenlelio.DortaRa.SimpleX.Extensions
             ViewMount = new ViewMount();
             ViewMount.AddChild(new LightSource(LightType.Directional));
 
-            _View = new View((CameraState)Zenlelio.DortaRa.SimpleX.CameraState.Create()
+            _View = new View((CameraState)CameraState.Create()
                                   .SetPosition(new Position3(100.0f, 100.0f, 100.0f))
                                   .SetTarget(Position3.Zeros)
                                   .SetVerticalDirection(UnitDirection3.UnitDirectionZ)
